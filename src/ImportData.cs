@@ -37,11 +37,11 @@ namespace HouseClient.WebInfoImport
             lock (_Lock)
             {
                 // Items whose type is neither rent nor sale are dropped without notice.
-                if (item.ViewData.Type == HouseDataType.扬州租房)
+                if (item.ViewData.Type == HouseDataType.Rent)
                 {
                     RentList.Add(item);
                 }
-                else if (item.ViewData.Type == HouseDataType.扬州二手房)
+                else if (item.ViewData.Type == HouseDataType.Sell)
                 {
                     SellList.Add(item);
                 }
@@ -107,7 +107,7 @@ namespace HouseClient.WebInfoImport
         {
             List<ImportDataItem> resultList = new List<ImportDataItem>();
             // Any type other than rent reads the sale list.
-            List<ImportDataItem> list = type == HouseDataType.扬州租房 ? RentList : SellList;
+            List<ImportDataItem> list = type == HouseDataType.Rent ? RentList : SellList;
             
             if (string.IsNullOrEmpty(keyword))
             {

@@ -26,8 +26,8 @@ namespace HouseClient.WebInfoImport.Website
             _rentUrl = "http://my.anjuke.com/ajkbroker/user/manage/proplist/hz/";
 
             // Sale is read before rent; each call blocks until its page has been parsed.
-            NextPage(_sellUrl, HouseDataType.扬州二手房);
-            NextPage(_rentUrl, HouseDataType.扬州租房);
+            NextPage(_sellUrl, HouseDataType.Sell);
+            NextPage(_rentUrl, HouseDataType.Rent);
             LoadViewDataOverHandler();
         }
 

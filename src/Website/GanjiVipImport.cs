@@ -24,9 +24,9 @@ namespace HouseClient.WebInfoImport.Website
         public override void LoadViewList()
         {
             // Both rental kinds go into the rent list; the three lists are read one after another.
-            NextPage(_rentAllUrl, HouseDataType.扬州租房);
-            NextPage(_rentSeparateUrl, HouseDataType.扬州租房);
-            NextPage(_rentSellUrl, HouseDataType.扬州二手房);
+            NextPage(_rentAllUrl, HouseDataType.Rent);
+            NextPage(_rentSeparateUrl, HouseDataType.Rent);
+            NextPage(_rentSellUrl, HouseDataType.Sell);
             LoadViewDataOverHandler();
         }
 

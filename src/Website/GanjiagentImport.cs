@@ -109,7 +109,7 @@ namespace HouseClient.WebInfoImport.Website
 
                             // Anything in the property category that does not mention second-hand
                             // housing is treated as a rental.
-                            HouseDataType type = FFHelper.ContainsString(sElement.Text, "二手房") ? HouseDataType.扬州二手房 : HouseDataType.扬州租房;
+                            HouseDataType type = FFHelper.ContainsString(sElement.Text, "二手房") ? HouseDataType.Sell : HouseDataType.Rent;
 
                             ImportDataItem item = new ImportDataItem();
                             item.ViewData = new ViewData() { Url = url, SimpleInfo = simpleInfo, Type = type };

@@ -43,8 +43,8 @@ namespace HouseClient.WebInfoImport.Website
             }
             // Rent pages are walked fully before sale pages; both calls block, and the finished
             // handler fires only after both.
-            NextPage(_rentUrl1, HouseDataType.扬州租房);
-            NextPage(_sellUrl1, HouseDataType.扬州二手房);
+            NextPage(_rentUrl1, HouseDataType.Rent);
+            NextPage(_sellUrl1, HouseDataType.Sell);
             LoadViewDataOverHandler();
 
         }

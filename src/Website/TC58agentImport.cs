@@ -68,7 +68,7 @@ namespace HouseClient.WebInfoImport.Website
 
                             // Any post whose type line does not mention second-hand housing is
                             // treated as a rental.
-                            HouseDataType type = FFHelper.ContainsString(typeElement.Text, "二手房") ? HouseDataType.扬州二手房 : HouseDataType.扬州租房;
+                            HouseDataType type = FFHelper.ContainsString(typeElement.Text, "二手房") ? HouseDataType.Sell : HouseDataType.Rent;
 
                             Openlab.Utils.Html.HtmlElement aElement = null;
                             if (!OpenlabHtmlHelper.TryGetHtmlElement(table, TryGetHEByTagEnum.CssClass, "a", "t", ref aElement))

@@ -29,10 +29,10 @@ namespace HouseClient.WebInfoImport.Website
         {
             // Offices and shops both go into the rent list; only the sub-type decides which root
             // is used for paging.
-            NextPage(_rentRootUrl, HouseDataSubType.住宅, HouseDataType.扬州租房);
-            NextPage(_sellRootUrl, HouseDataSubType.住宅, HouseDataType.扬州二手房);
-            NextPage(_Offic_RootUrl, HouseDataSubType.写字楼, HouseDataType.扬州租房);
-            NextPage(_Shop_RootUrl, HouseDataSubType.商铺, HouseDataType.扬州租房);
+            NextPage(_rentRootUrl, HouseDataSubType.住宅, HouseDataType.Rent);
+            NextPage(_sellRootUrl, HouseDataSubType.住宅, HouseDataType.Sell);
+            NextPage(_Offic_RootUrl, HouseDataSubType.写字楼, HouseDataType.Rent);
+            NextPage(_Shop_RootUrl, HouseDataSubType.商铺, HouseDataType.Rent);
             LoadViewDataOverHandler();
         }
 
@@ -153,7 +153,7 @@ namespace HouseClient.WebInfoImport.Website
                     // other sub-type the url stays empty and paging stops.
                     if (subType == HouseDataSubType.住宅)
                     {
-                        if (dataType == HouseDataType.扬州租房)
+                        if (dataType == HouseDataType.Rent)
                         {
                             url = FFHelper.CombineUrl1(_rentRootUrl, aElement.GetAttributeString("href", string.Empty));
                         }
