@@ -68,12 +68,14 @@ namespace HouseClient.WebInfoImport
         {
             try
             {
-                // LoadWebsite must fill the combo before LoadDefaultWebsite searches it. LoadUser
-                // then uses whichever site ended up selected.
+                // The controls are set first, so that LoadWebsite's message for a city with no
+                // portal is the one left shown. LoadWebsite must fill the combo before
+                // LoadDefaultWebsite searches it. LoadUser then uses whichever site ended up
+                // selected.
+                this.SetControlsForInit();
                 this.LoadWebsite();
                 this.LoadDefaultWebsite();
                 this.LoadUser();
-                this.SetControlsForInit();
             }
             catch (Exception ex)
             {

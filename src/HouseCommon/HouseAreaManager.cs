@@ -11,7 +11,7 @@ namespace HouseCommon
     {
         public static bool CheckSite(string siteKey, string city)
         {
-            string path = Path.Combine(Path.GetDirectoryName(typeof(HouseAreaManager).Assembly.Location), "HouseAreas.txt");
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HouseAreas.txt");
             foreach (string line in File.ReadAllLines(path))
             {
                 string[] parts = line.Split('\t');

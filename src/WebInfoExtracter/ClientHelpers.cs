@@ -58,7 +58,7 @@ namespace HouseClient.WebInfoExtracter
 
         public static void Error(string msg)
         {
-            string path = Path.Combine(Path.GetDirectoryName(typeof(RemindLogManager).Assembly.Location), "error.log");
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "error.log");
             lock (_lock)
             {
                 File.AppendAllText(path, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss ") + msg + Environment.NewLine);

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 
@@ -32,7 +33,7 @@ namespace HouseClient.WebInfoExtracter
 
         PostWebSiteManager()
         {
-            string path = Path.Combine(Path.GetDirectoryName(typeof(PostWebSiteManager).Assembly.Location), "PostWebSites.txt");
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PostWebSites.txt");
             foreach (string line in File.ReadAllLines(path))
             {
                 string[] parts = line.Split('\t');

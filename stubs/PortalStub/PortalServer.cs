@@ -43,6 +43,11 @@ namespace PortalStub
         Random _random = new Random();
         HttpListener _listener = new HttpListener();
 
+        /// <summary>
+        /// The code on the last code image served, for the tests, which cannot read the image.
+        /// </summary>
+        public string LastImageCode;
+
         static void Main(string[] args)
         {
             new PortalServer(args.Length > 1 ? args[1] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "portal-data.txt"))
@@ -140,6 +145,7 @@ namespace PortalStub
                     {
                         session.Code = _random.Next(1000, 10000).ToString();
                     }
+                    LastImageCode = session.Code;
                     Send(context, 200, "image/png", Png(session.Code));
                 }
                 else if (path.EndsWith(".png"))
