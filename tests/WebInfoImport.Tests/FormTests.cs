@@ -39,6 +39,11 @@ namespace WebInfoImport.Tests
         [Fact]
         public void WindowListsTheCitysPortalsSelectsTheDefaultAndShowsItsAccounts()
         {
+            Portal.Window.Invoke(new MethodInvoker(ListsTheCitysPortals));
+        }
+
+        static void ListsTheCitysPortals()
+        {
             WebInfoImportForm form = Open("扬州", "soufun");
             ComboBox websites = Get<ComboBox>(form, "comBox_Websites");
             Assert.Equal(new[] { "安居客", "搜房帮", "新浪乐居", "58网邻通", "58经纪人", "赶集推广", "赶集经纪人" }, Items(websites));
@@ -51,6 +56,11 @@ namespace WebInfoImport.Tests
 
         [Fact]
         public void CityWithNoPortalShowsThePlaceholder()
+        {
+            Portal.Window.Invoke(new MethodInvoker(ShowsThePlaceholder));
+        }
+
+        static void ShowsThePlaceholder()
         {
             WebInfoImportForm form = Open("北京", "soufun");
             Assert.Equal("您所在地区没有支持可导入房源的网站", Get<Label>(form, "Lab_Msg").Text);

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
-using System.Windows.Forms;
 using HouseClient.WebInfoImport;
 using Mono.Data.Sqlite;
 using PortalStub;
@@ -12,35 +10,22 @@ namespace WebInfoImport.Tests
 {
     public class ImportTests
     {
-        static Control _control;
-
         /// <summary>
-        /// Sets the save handler as the start does, with its control on a thread of its own that
-        /// runs a message loop in place of the window's, and the database in a new folder.
+        /// Sets the save handler as the start does, with the test run's window thread in place of
+        /// the window, and the database in a new folder.
         /// </summary>
         public ImportTests()
         {
             Portal.Server.ToString();
             lock (typeof(ImportTests))
             {
-                if (_control == null)
+                if (WebInfoImportBase.DownloadImgAndSaveDBHandlerControl == null)
                 {
-                    ManualResetEvent ready = new ManualResetEvent(false);
-                    Thread thread = new Thread(() =>
-                    {
-                        _control = new Control();
-                        _control.CreateControl();
-                        ready.Set();
-                        Application.Run();
-                    });
-                    thread.IsBackground = true;
-                    thread.Start();
-                    ready.WaitOne();
                     string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
                     Directory.CreateDirectory(folder);
                     HouseDataStore.DatabasePath = Path.Combine(folder, "house.db");
                     WebInfoImportBase.DownloadImgAndSaveDBHandler = HouseDataStore.DownloadImgAndSaveDB;
-                    WebInfoImportBase.DownloadImgAndSaveDBHandlerControl = _control;
+                    WebInfoImportBase.DownloadImgAndSaveDBHandlerControl = Portal.Window;
                 }
             }
         }

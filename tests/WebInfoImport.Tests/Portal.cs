@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
+using System.Windows.Forms;
 using HouseClient.WebInfoImport;
 using HouseCommon;
 using PortalStub;
@@ -16,6 +18,36 @@ namespace WebInfoImport.Tests
     static class Portal
     {
         static PortalServer _server;
+        static Control _window;
+
+        /// <summary>
+        /// A control on the one thread that runs the test run's windows, with its message loop:
+        /// Mono's X11 driver takes windows from one thread only.
+        /// </summary>
+        public static Control Window
+        {
+            get
+            {
+                lock (typeof(Control))
+                {
+                    if (_window == null)
+                    {
+                        ManualResetEvent ready = new ManualResetEvent(false);
+                        Thread thread = new Thread(() =>
+                        {
+                            _window = new Control();
+                            _window.CreateControl();
+                            ready.Set();
+                            Application.Run();
+                        });
+                        thread.IsBackground = true;
+                        thread.Start();
+                        ready.WaitOne();
+                    }
+                    return _window;
+                }
+            }
+        }
 
         public static PortalServer Server
         {
