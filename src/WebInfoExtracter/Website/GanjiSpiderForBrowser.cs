@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Openlab.Utils.Html;
 
 namespace HouseClient.WebInfoExtracter.Website
@@ -11,11 +12,13 @@ namespace HouseClient.WebInfoExtracter.Website
         public void SetData(string url, string html)
         {
             HtmlDocument doc = HtmlDocument.Create(html);
+            List<HtmlElement> labels = doc.GetElementsByTagName("dt");
+            List<HtmlElement> values = doc.GetElementsByTagName("dd");
             CurrentUrl = url;
             Title = SpiderHelper.Text(doc, TryGetHEByTagEnum.CssClass, "h1", "title-name");
-            Price = SpiderHelper.Labeled(doc.GetElementsByTagName("dt"), doc.GetElementsByTagName("dd"), "价格");
-            Area = SpiderHelper.Labeled(doc.GetElementsByTagName("dt"), doc.GetElementsByTagName("dd"), "面积");
-            Community = SpiderHelper.Labeled(doc.GetElementsByTagName("dt"), doc.GetElementsByTagName("dd"), "小区");
+            Price = SpiderHelper.Labeled(labels, values, "价格");
+            Area = SpiderHelper.Labeled(labels, values, "面积");
+            Community = SpiderHelper.Labeled(labels, values, "小区");
             Description = SpiderHelper.Text(doc, TryGetHEByTagEnum.CssClass, "div", "summary");
             ImageUrls = SpiderHelper.Images(doc, TryGetHEByTagEnum.CssClass, "div", "pics", url);
         }
