@@ -1,6 +1,7 @@
 // Part of the portal stand-in: the pages of each portal, computed from the stored listings.
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Text;
 
@@ -48,8 +49,7 @@ namespace PortalStub
         public static string List(string site, Uri url, List<Listing> own, int size)
         {
             string path = url.AbsolutePath;
-            string query = url.Query;
-            System.Collections.Specialized.NameValueCollection q = ParseQuery(query);
+            NameValueCollection q = ParseQuery(url.Query);
             bool hasNext;
             StringBuilder html = new StringBuilder();
             if (site == "anjuke" && path.StartsWith("/ajkbroker/user/manage/proplist/"))
@@ -181,12 +181,15 @@ namespace PortalStub
             return null;
         }
 
-        static System.Collections.Specialized.NameValueCollection ParseQuery(string query)
+        /// <summary>
+        /// The values of an address's query or of a posted form.
+        /// </summary>
+        public static NameValueCollection ParseQuery(string query)
         {
-            System.Collections.Specialized.NameValueCollection q = new System.Collections.Specialized.NameValueCollection();
+            NameValueCollection q = new NameValueCollection();
             foreach (string pair in query.TrimStart('?').Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
             {
-                string[] kv = pair.Split('=');
+                string[] kv = pair.Replace('+', ' ').Split('=');
                 q[Uri.UnescapeDataString(kv[0])] = kv.Length > 1 ? Uri.UnescapeDataString(kv[1]) : string.Empty;
             }
             return q;

@@ -9,7 +9,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
-using System.Linq;
+using System.Collections.Specialized;
 using System.Net;
 using System.Text;
 using System.Threading;
@@ -208,11 +208,8 @@ namespace PortalStub
         /// </summary>
         void Login(HttpListenerContext context, string site, Session session)
         {
-            Dictionary<string, string> form = ReadForm(context.Request);
-            string user, password, code, message = null;
-            form.TryGetValue("username", out user);
-            form.TryGetValue("password", out password);
-            form.TryGetValue("code", out code);
+            NameValueCollection form = PortalPages.ParseQuery(new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd());
+            string user = form["username"], password = form["password"], code = form["code"], message = null;
             Account account = Accounts.Find((a) => a.Site == site && a.User == user);
             bool askCode = account != null && account.NeedsCode;
             if (context.Request.HttpMethod != "POST")
@@ -262,18 +259,6 @@ namespace PortalStub
                 context.Response.AppendHeader("Set-Cookie", "sid=" + sid + "; path=/");
                 return session;
             }
-        }
-
-        static Dictionary<string, string> ReadForm(HttpListenerRequest request)
-        {
-            Dictionary<string, string> form = new Dictionary<string, string>();
-            string body = new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd();
-            foreach (string pair in body.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
-            {
-                string[] kv = pair.Split('=');
-                form[Uri.UnescapeDataString(kv[0].Replace('+', ' '))] = kv.Length > 1 ? Uri.UnescapeDataString(kv[1].Replace('+', ' ')) : string.Empty;
-            }
-            return form;
         }
 
         /// <summary>
