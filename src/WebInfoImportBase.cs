@@ -48,6 +48,12 @@ namespace HouseClient.WebInfoImport
         public System.Text.Encoding Encoding;
 
         /// <summary>
+        /// A list page is tried at most this many times in a row; a page that keeps failing ends
+        /// that list, so LoadViewList always returns.
+        /// </summary>
+        protected static int pageFailMaxCount = 3;
+
+        /// <summary>
         /// 根据当前的网站地址（以Url地址区分）获取网站信息
         /// </summary>
         /// <param name="url"></param>

@@ -34,15 +34,17 @@ namespace HouseClient.WebInfoImport.Website
         void NextPage(string startPage, HouseDataType dataType)
         {
             Openlab.Utils.Html.HtmlDocument htmlDoc = null;
+            int failCount = 0;
             // The loop ends as soon as one page parses; if the download or parse throws, htmlDoc
-            // stays null and the same page is requested again after three seconds, with no retry
-            // limit.
+            // stays null and the same page is requested again after three seconds, until it has
+            // failed pageFailMaxCount times.
             while (htmlDoc == null)
             {
                 try
                 {
                     var html = HousePost.PostHelper.DownloadString(startPage);
                     htmlDoc = Openlab.Utils.Html.HtmlDocument.Create(html);
+                    failCount = 0;
                     foreach (var ul in htmlDoc.GetElementsByTagName("ul"))
                     {
                         // Only lists with exactly this class hold listing entries.
@@ -75,6 +77,10 @@ namespace HouseClient.WebInfoImport.Website
                 catch (Exception ex)
                 {
                     RemindLogManager.Error("GanjiVipImport NextPage error", ex);
+                    if (++failCount >= pageFailMaxCount)
+                    {
+                        break;
+                    }
                 }
 
                 SimpleThread.SleepBySeconds(3);

@@ -33,6 +33,7 @@ namespace HouseClient.WebInfoImport.Website
         void NextPage(string startPage, HouseDataType dataType)
         {
             Openlab.Utils.Html.HtmlDocument htmlDoc = null;
+            int failCount = 0;
 
             string nextUrl = startPage;
 
@@ -42,6 +43,7 @@ namespace HouseClient.WebInfoImport.Website
                 {
                     var html = HousePost.PostHelper.DownloadString(nextUrl);
                     htmlDoc = Openlab.Utils.Html.HtmlDocument.Create(html);
+                    failCount = 0;
                     Openlab.Utils.Html.HtmlElement tableElement = null;
                     if (OpenlabHtmlHelper.TryGetHtmlElement(htmlDoc, TryGetHEByTagEnum.CssClass, "table", "stbl-infolist", ref tableElement))
                     {
@@ -96,6 +98,10 @@ namespace HouseClient.WebInfoImport.Website
                 catch (Exception ex)
                 {
                     RemindLogManager.Error("GanjiVipImport NextPage error", ex);
+                    if (++failCount >= pageFailMaxCount)
+                    {
+                        break;
+                    }
                 }
                 SimpleThread.SleepBySeconds(3);
             }

@@ -46,6 +46,7 @@ namespace HouseClient.WebInfoImport.Website
         void NextPage(string startPage)
         {
             Openlab.Utils.Html.HtmlDocument htmlDoc = null;
+            int failCount = 0;
 
             string nextUrl = startPage;
 
@@ -57,6 +58,7 @@ namespace HouseClient.WebInfoImport.Website
                 {
                     var html = HousePost.PostHelper.DownloadString(nextUrl);
                     htmlDoc = Openlab.Utils.Html.HtmlDocument.Create(html);
+                    failCount = 0;
                     Openlab.Utils.Html.HtmlElement divElement = null;
                     if (OpenlabHtmlHelper.TryGetHtmlElement(htmlDoc, TryGetHEByTagEnum.CssClass, "table", "t-comment", ref divElement))
                     {
@@ -130,6 +132,10 @@ namespace HouseClient.WebInfoImport.Website
                 catch (Exception ex)
                 {
                     RemindLogManager.Error("GanjiagentImport NextPage error", ex);
+                    if (++failCount >= pageFailMaxCount)
+                    {
+                        break;
+                    }
                 }
 
                 SimpleThread.SleepBySeconds(3);

@@ -62,6 +62,7 @@ namespace HouseClient.WebInfoImport.Website
         void NextPage(string startPage, HouseDataType dataType)
         {
             HtmlDocument htmlDoc = null;
+            int failCount = 0;
             string url = startPage;
             // On the first pass htmlDoc is null, so the start page is always fetched; later pages
             // come from TryGegNextPageUrl, and a failed download leaves the last page's htmlDoc in
@@ -72,6 +73,7 @@ namespace HouseClient.WebInfoImport.Website
                 {
                     string html = HousePost.PostHelper.DownloadString(url);
                     htmlDoc = HtmlDocument.Create(html);
+                    failCount = 0;
 
                     List<HtmlElement> allTrHE = htmlDoc.GetElementsByTagName("li");
 
@@ -138,6 +140,10 @@ namespace HouseClient.WebInfoImport.Website
                 catch (Exception ex)
                 {
                     RemindLogManager.Error("LejuImport NextPage error", ex);
+                    if (++failCount >= pageFailMaxCount)
+                    {
+                        break;
+                    }
                 }
                 SimpleThread.SleepBySeconds(3);
             }

@@ -55,6 +55,7 @@ namespace HouseClient.WebInfoImport.Website
         void NextPage(string startPage, HouseDataType dataType)
         {
             Openlab.Utils.Html.HtmlDocument htmlDoc = null;
+            int failCount = 0;
 
             string nextUrl = startPage;
 
@@ -66,6 +67,7 @@ namespace HouseClient.WebInfoImport.Website
                 {
                     var html = HousePost.PostHelper.DownloadString(nextUrl);
                     htmlDoc = Openlab.Utils.Html.HtmlDocument.Create(html);
+                    failCount = 0;
                     Openlab.Utils.Html.HtmlElement divElement = null;
                     if (OpenlabHtmlHelper.TryGetHtmlElement(htmlDoc, TryGetHEByTagEnum.Id, "div", "tab-list-01", ref divElement))
                     {
@@ -96,6 +98,10 @@ namespace HouseClient.WebInfoImport.Website
                 catch (Exception ex)
                 {
                     RemindLogManager.Error("SoufunImport NextPage error", ex);
+                    if (++failCount >= pageFailMaxCount)
+                    {
+                        break;
+                    }
                 }
 
                 // Waits three seconds between page requests, including after a failed page.

@@ -39,6 +39,7 @@ namespace HouseClient.WebInfoImport.Website
         void NextPage(string startPage)
         {
             Openlab.Utils.Html.HtmlDocument htmlDoc = null;
+            int failCount = 0;
 
             string nextUrl = startPage;
 
@@ -48,6 +49,7 @@ namespace HouseClient.WebInfoImport.Website
                 {
                     var html = HousePost.PostHelper.DownloadString(nextUrl);
                     htmlDoc = Openlab.Utils.Html.HtmlDocument.Create(html);
+                    failCount = 0;
                     Openlab.Utils.Html.HtmlElement divElement = null;
                     if (OpenlabHtmlHelper.TryGetHtmlElement(htmlDoc, TryGetHEByTagEnum.CssClass, "div", "xinxi-guanli-box", ref divElement))
                     {
@@ -98,6 +100,10 @@ namespace HouseClient.WebInfoImport.Website
                 catch (Exception ex)
                 {
                     RemindLogManager.Error("GanjiVipImport NextPage error", ex);
+                    if (++failCount >= pageFailMaxCount)
+                    {
+                        break;
+                    }
                 }
 
                 SimpleThread.SleepBySeconds(3);

@@ -39,6 +39,7 @@ namespace HouseClient.WebInfoImport.Website
         void NextPage(string startPage, HouseDataSubType subtype, HouseDataType dataType)
         {
             Openlab.Utils.Html.HtmlDocument htmlDoc = null;
+            int failCount = 0;
 
             string nextUrl = startPage;
 
@@ -50,6 +51,7 @@ namespace HouseClient.WebInfoImport.Website
                 {
                     var html = HousePost.PostHelper.DownloadString(nextUrl);
                     htmlDoc = Openlab.Utils.Html.HtmlDocument.Create(html);
+                    failCount = 0;
                     // The page is first checked for the tabbed layout, and this decides which of
                     // the two row layouts is parsed.
                     bool fuplinks = false;
@@ -134,6 +136,10 @@ namespace HouseClient.WebInfoImport.Website
                 catch (Exception ex)
                 {
                     RemindLogManager.Error("GanjiVipImport NextPage error", ex);
+                    if (++failCount >= pageFailMaxCount)
+                    {
+                        break;
+                    }
                 }
 
                 SimpleThread.SleepBySeconds(3);

@@ -19,7 +19,7 @@ namespace PortalStub
     public class Account
     {
         public string Site, User, Password;
-        public bool NeedsCode;
+        public bool NeedsCode, ListsDown;
         public int PageSize;
     }
 
@@ -57,9 +57,9 @@ namespace PortalStub
         }
 
         /// <summary>
-        /// Reads the data file: "account site user password needs-code page-size" and "listing
-        /// site user id rent|sell sub-type title price area community image-count description"
-        /// lines, tab-separated; lines starting with # are comments.
+        /// Reads the data file: "account site user password needs-code page-size [lists-down]"
+        /// and "listing site user id rent|sell sub-type title price area community image-count
+        /// description" lines, tab-separated; lines starting with # are comments.
         /// </summary>
         public PortalServer(string dataPath)
         {
@@ -68,7 +68,8 @@ namespace PortalStub
                 string[] f = line.Split('\t');
                 if (f[0] == "account")
                 {
-                    Accounts.Add(new Account { Site = f[1], User = f[2], Password = f[3], NeedsCode = f[4] == "1", PageSize = int.Parse(f[5]) });
+                    Accounts.Add(new Account { Site = f[1], User = f[2], Password = f[3], NeedsCode = f[4] == "1", PageSize = int.Parse(f[5]),
+                        ListsDown = f.Length > 6 && f[6] == "1" });
                 }
                 else if (f[0] == "listing")
                 {
@@ -179,6 +180,12 @@ namespace PortalStub
                     if (html == null)
                     {
                         html = "<html><body><h1>" + session.Account.User + "</h1><p>管理中心</p></body></html>";
+                    }
+                    else if (session.Account.ListsDown)
+                    {
+                        // The back office's lists are down for this account; its home page answers.
+                        Send(context, 503, "text/plain", Encoding.UTF8.GetBytes("Service unavailable"));
+                        return;
                     }
                     SendHtml(context, site, html);
                 }

@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using HouseClient;
 using HouseClient.WebInfoImport;
 using PortalStub;
@@ -77,6 +79,38 @@ namespace WebInfoImport.Tests
         {
             WebInfoImportBase import = ListTests.Load(key, user, user.EndsWith("_many") ? "many123" : "pages123");
             Assert.Equal(count, import.ImportData.RentList.Count + import.ImportData.SellList.Count);
+        }
+    }
+
+    public class ListOutageTests
+    {
+        /// <summary>
+        /// The account logs in, but its list pages answer 503: each list page is tried a few times,
+        /// then the loading ends, empty.
+        /// </summary>
+        [Theory]
+        [InlineData("anjuke", "ajk_down")]
+        [InlineData("soufun", "sf_down")]
+        [InlineData("sinaleju", "lj_down")]
+        [InlineData("58vip", "tc_vip_down")]
+        [InlineData("58agent", "tc_down")]
+        [InlineData("ganjivip", "gj_vip_down")]
+        [InlineData("ganjiagent", "gj_down")]
+        public void ListPagesThatKeepFailingEndTheLoading(string key, string user)
+        {
+            WebInfoImportBase import = Portal.LoggedIn(key, user, "down123");
+            bool over = false;
+            import.GetNewViewDataHandler = (item) => { };
+            import.LoadViewDataOverHandler = () => over = true;
+            Thread thread = new Thread(import.LoadViewList);
+            thread.Start();
+            bool ended = thread.Join(TimeSpan.FromSeconds(60));
+            if (!ended)
+            {
+                thread.Abort();
+            }
+            Assert.True(ended && over);
+            Assert.Empty(import.ImportData.RentList.Concat(import.ImportData.SellList));
         }
     }
 
