@@ -154,9 +154,11 @@ namespace HouseClient.WebInfoImport
                 this._webSite = PostWebSiteManager.Instance.WebSiteList.Find(
                       (ws) => { return ws.SiteKeyName == this.GetSelectWebsiteKey(); }
                     );
-                if (_webSite.SiteUsers != null)
+                // Cleared first, so a portal with no bound accounts never keeps the previous
+                // portal's accounts.
+                this.comBox_Users.DataSource = null;
+                if (_webSite != null && _webSite.SiteUsers != null)
                 {
-                    this.comBox_Users.DataSource = null;
                     this.comBox_Users.DataSource = _webSite.SiteUsers;
                     // Index 0 is chosen only when the site has at least one account; an empty list
                     // leaves no selection.
@@ -192,6 +194,8 @@ namespace HouseClient.WebInfoImport
             catch (Exception ex)
             {
                 RemindLogManager.Error("LoadImport", ex);
+                // The caller then starts no worker.
+                throw;
             }
         }
 
@@ -213,6 +217,8 @@ namespace HouseClient.WebInfoImport
                         // Line breaks are removed so the site's message fits the single-line
                         // status label.
                         ShowMsg(string.IsNullOrEmpty(msg) ? "验证失败" : FFHelper.ClearStrings(msg, "\r\n", "\r", "\n"));
+                        // The portal and account can be chosen again for another try.
+                        this.SetControlsForOver();
                     }
                 });
 
@@ -479,16 +485,20 @@ namespace HouseClient.WebInfoImport
         {
             try
             {
-                foreach (DataGridViewRow dgvRow in this.dgv_Selected.Rows)
+                // Raised on the import thread, so the grid is changed on the UI thread.
+                this.Invoke(new MethodInvoker(() =>
                 {
-                    // Rows are matched on the hidden Id column, and only the first match is
-                    // updated. Items that share an Id therefore report on one row.
-                    if (dgvRow.Cells["dgv_Selected_Col_Id"].Value.ToString() == item.ViewData.Id)
+                    foreach (DataGridViewRow dgvRow in this.dgv_Selected.Rows)
                     {
-                        dgvRow.Cells["dgv_Selected_Col_Result"].Value = "正在导入";
-                        break;
+                        // Rows are matched on the hidden Id column, and only the first match is
+                        // updated. Items that share an Id therefore report on one row.
+                        if (dgvRow.Cells["dgv_Selected_Col_Id"].Value.ToString() == item.ViewData.Id)
+                        {
+                            dgvRow.Cells["dgv_Selected_Col_Result"].Value = "正在导入";
+                            break;
+                        }
                     }
-                }
+                }));
             }
             catch (Exception ex)
             {
@@ -508,25 +518,31 @@ namespace HouseClient.WebInfoImport
                 this.ShowMsg(string.Format("已完成 {0}/{1} . 导入过程较慢,请耐心等待...",
                    _import.ImportData.ImportOverCount,
                    _import.ImportData.ImportAllCount));
-                foreach (DataGridViewRow dgvRow in this.dgv_Selected.Rows)
+                // Raised on the import thread when an item fails, so the grid is changed on the UI
+                // thread.
+                this.Invoke(new MethodInvoker(() =>
                 {
-                    // Uses the same first-match-by-Id rule as GetHouseDataBegin. The colour is set
-                    // before the text so the row never shows the new text in the old colour.
-                    if (dgvRow.Cells["dgv_Selected_Col_Id"].Value.ToString() == item.ViewData.Id)
+                    foreach (DataGridViewRow dgvRow in this.dgv_Selected.Rows)
                     {
-                        if (success)
+                        // Uses the same first-match-by-Id rule as GetHouseDataBegin. The colour is
+                        // set before the text so the row never shows the new text in the old
+                        // colour.
+                        if (dgvRow.Cells["dgv_Selected_Col_Id"].Value.ToString() == item.ViewData.Id)
                         {
-                            dgvRow.Cells["dgv_Selected_Col_Result"].Style.ForeColor = Color.Green;
-                            dgvRow.Cells["dgv_Selected_Col_Result"].Value = "已导入";
+                            if (success)
+                            {
+                                dgvRow.Cells["dgv_Selected_Col_Result"].Style.ForeColor = Color.Green;
+                                dgvRow.Cells["dgv_Selected_Col_Result"].Value = "已导入";
+                            }
+                            else
+                            {
+                                dgvRow.Cells["dgv_Selected_Col_Result"].Style.ForeColor = Color.Red;
+                                dgvRow.Cells["dgv_Selected_Col_Result"].Value = "导入失败";
+                            }
+                            break;
                         }
-                        else
-                        {
-                            dgvRow.Cells["dgv_Selected_Col_Result"].Style.ForeColor = Color.Red;
-                            dgvRow.Cells["dgv_Selected_Col_Result"].Value = "导入失败";
-                        }
-                        break;
                     }
-                }
+                }));
             }
             catch (Exception ex)
             {
@@ -582,6 +598,7 @@ namespace HouseClient.WebInfoImport
             }
             catch (Exception ex)
             {
+                this.SetControlsForOver();
                 this.SetControlsForError();
                 RemindLogManager.Error("but_Selected_Click", ex);
             }

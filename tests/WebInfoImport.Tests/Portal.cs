@@ -22,7 +22,8 @@ namespace WebInfoImport.Tests
 
         /// <summary>
         /// A control on the one thread that runs the test run's windows, with its message loop:
-        /// Mono's X11 driver takes windows from one thread only.
+        /// Mono's X11 driver takes windows from one thread only. A control changed from another
+        /// thread throws, as under .NET's debugger.
         /// </summary>
         public static Control Window
         {
@@ -33,6 +34,7 @@ namespace WebInfoImport.Tests
                     if (_window == null)
                     {
                         ManualResetEvent ready = new ManualResetEvent(false);
+                        Control.CheckForIllegalCrossThreadCalls = true;
                         Thread thread = new Thread(() =>
                         {
                             _window = new Control();
