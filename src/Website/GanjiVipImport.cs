@@ -37,7 +37,7 @@ namespace HouseClient.WebInfoImport.Website
 
             string nextUrl = startPage;
 
-            while (htmlDoc == null || TryGegNextPageUrl(htmlDoc, out nextUrl))
+            while (htmlDoc == null || TryGetNextPageUrl(htmlDoc, out nextUrl))
             {
                 try
                 {
@@ -108,7 +108,7 @@ namespace HouseClient.WebInfoImport.Website
 
         }
 
-        bool TryGegNextPageUrl(Openlab.Utils.Html.HtmlDocument htmlDoc, out string url)
+        bool TryGetNextPageUrl(Openlab.Utils.Html.HtmlDocument htmlDoc, out string url)
         {
             url = string.Empty;
             Openlab.Utils.Html.HtmlElement aElement = null;

@@ -52,7 +52,7 @@ namespace HouseClient.WebInfoImport.Website
 
             // The first pass always runs; later passes need a next-page link within the page
             // limit.
-            while (htmlDoc == null || TryGegNextPageUrl(htmlDoc, out nextUrl))
+            while (htmlDoc == null || TryGetNextPageUrl(htmlDoc, out nextUrl))
             {
                 try
                 {
@@ -143,7 +143,7 @@ namespace HouseClient.WebInfoImport.Website
 
         }
 
-        bool TryGegNextPageUrl(Openlab.Utils.Html.HtmlDocument htmlDoc, out string url)
+        bool TryGetNextPageUrl(Openlab.Utils.Html.HtmlDocument htmlDoc, out string url)
         {
             url = string.Empty;
 

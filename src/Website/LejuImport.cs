@@ -65,9 +65,9 @@ namespace HouseClient.WebInfoImport.Website
             int failCount = 0;
             string url = startPage;
             // On the first pass htmlDoc is null, so the start page is always fetched; later pages
-            // come from TryGegNextPageUrl, and a failed download leaves the last page's htmlDoc in
+            // come from TryGetNextPageUrl, and a failed download leaves the last page's htmlDoc in
             // place for the next check.
-            while (htmlDoc == null || TryGegNextPageUrl(htmlDoc, url, out url))
+            while (htmlDoc == null || TryGetNextPageUrl(htmlDoc, url, out url))
             {
                 try
                 {
@@ -154,7 +154,7 @@ namespace HouseClient.WebInfoImport.Website
         /// becomes "...rent?currpage=4". Returns false when there is no next-page text or the
         /// number is missing or not above zero.
         /// </summary>
-        bool TryGegNextPageUrl(HtmlDocument htmlDoc, string currUrl, out string nextUrl)
+        bool TryGetNextPageUrl(HtmlDocument htmlDoc, string currUrl, out string nextUrl)
         {
             nextUrl = string.Empty;
             if (htmlDoc.HTML.Contains("下一页"))

@@ -61,7 +61,7 @@ namespace HouseClient.WebInfoImport.Website
 
             // The first pass always runs because htmlDoc is still null; after that a page is
             // fetched only while a next-page link was found on the previous one.
-            while (htmlDoc == null || TryGegNextPageUrl(htmlDoc, out nextUrl))
+            while (htmlDoc == null || TryGetNextPageUrl(htmlDoc, out nextUrl))
             {
                 try
                 {
@@ -110,7 +110,7 @@ namespace HouseClient.WebInfoImport.Website
 
         }
 
-        bool TryGegNextPageUrl(Openlab.Utils.Html.HtmlDocument htmlDoc, out string url)
+        bool TryGetNextPageUrl(Openlab.Utils.Html.HtmlDocument htmlDoc, out string url)
         {
             url = string.Empty;
             // Checking the raw HTML first avoids scanning every anchor on the last page.

@@ -45,7 +45,7 @@ namespace HouseClient.WebInfoImport.Website
 
             // The sub-type and type are passed along so the next-page link is joined to the right
             // list root.
-            while (htmlDoc == null || TryGegNextPageUrl(htmlDoc, subtype, dataType, out nextUrl))
+            while (htmlDoc == null || TryGetNextPageUrl(htmlDoc, subtype, dataType, out nextUrl))
             {
                 try
                 {
@@ -147,7 +147,7 @@ namespace HouseClient.WebInfoImport.Website
 
         }
 
-        bool TryGegNextPageUrl(Openlab.Utils.Html.HtmlDocument htmlDoc, HouseDataSubType subType, HouseDataType dataType, out string url)
+        bool TryGetNextPageUrl(Openlab.Utils.Html.HtmlDocument htmlDoc, HouseDataSubType subType, HouseDataType dataType, out string url)
         {
             url = string.Empty;
             Openlab.Utils.Html.HtmlElement aElement = null;
