@@ -13,7 +13,7 @@ namespace HouseClient.WebInfoImport.Website
     {
         string _rentAllUrl = "http://fangvip.ganji.com/post_list.php?houseType=1&";//整租
         string _rentSeparateUrl = "http://fangvip.ganji.com/post_list.php?houseType=3&";//合租
-        string _rentSellUrl = "http://fangvip.ganji.com/post_list.php?houseType=5&";//二手房
+        string _sellUrl = "http://fangvip.ganji.com/post_list.php?houseType=5&";//二手房
 
         public GanjiVipImport(string key)
             : base(key)
@@ -26,7 +26,7 @@ namespace HouseClient.WebInfoImport.Website
             // Both rental kinds go into the rent list; the three lists are read one after another.
             NextPage(_rentAllUrl, HouseDataType.Rent);
             NextPage(_rentSeparateUrl, HouseDataType.Rent);
-            NextPage(_rentSellUrl, HouseDataType.Sell);
+            NextPage(_sellUrl, HouseDataType.Sell);
             LoadViewDataOverHandler();
         }
 
@@ -47,31 +47,31 @@ namespace HouseClient.WebInfoImport.Website
                     Openlab.Utils.Html.HtmlElement tableElement = null;
                     if (OpenlabHtmlHelper.TryGetHtmlElement(htmlDoc, TryGetHEByTagEnum.CssClass, "table", "stbl-infolist", ref tableElement))
                     {
-                        List<Openlab.Utils.Html.HtmlElement> tdList = tableElement.GetElementsByTagName("tr");
-                        foreach (var td in tdList)
+                        List<Openlab.Utils.Html.HtmlElement> trList = tableElement.GetElementsByTagName("tr");
+                        foreach (var tr in trList)
                         {
                             // Only rows marked as items hold listings; other rows are headers or
                             // spacers.
-                            if (!FFHelper.EqualsString(td.GetAttributeString("data-role", ""), "item")) continue;
-                            List<Openlab.Utils.Html.HtmlElement> trs = td.GetElementsByTagName("td");
-                            if (trs.Count > 2)
+                            if (!FFHelper.EqualsString(tr.GetAttributeString("data-role", ""), "item")) continue;
+                            List<Openlab.Utils.Html.HtmlElement> tds = tr.GetElementsByTagName("td");
+                            if (tds.Count > 2)
                             {
                                 // The title link sits in the third cell, so rows need at least
                                 // three cells.
-                                var tdTarTitle = trs[2];
+                                var tdTarTitle = tds[2];
                                 Openlab.Utils.Html.HtmlElement aElements = null;
                                 if (OpenlabHtmlHelper.TryGetTopHtmlElement(tdTarTitle, "a", ref aElements))
                                 {
                                     var url = aElements.GetAttributeString("href", string.Empty);
                                     var txt = aElements.Text;
 
-                                    Openlab.Utils.Html.HtmlElement liElements = null;
+                                    Openlab.Utils.Html.HtmlElement pElement = null;
                                     // A listing without the grey detail line is skipped, even when
                                     // it has a title and a link.
-                                    if (OpenlabHtmlHelper.TryGetHtmlElement(td, TryGetHEByTagEnum.CssClass, "p", "fc-gray", ref liElements))
+                                    if (OpenlabHtmlHelper.TryGetHtmlElement(tr, TryGetHEByTagEnum.CssClass, "p", "fc-gray", ref pElement))
                                     {
                                         var simpleInfo = txt;
-                                        var spanList = liElements.GetElementsByTagName("span");
+                                        var spanList = pElement.GetElementsByTagName("span");
                                         // The second span is added before the first; a title T
                                         // with spans A and B gives "T-B-A".
                                         if(spanList.Count>1){
