@@ -75,18 +75,18 @@ namespace HouseClient.WebInfoImport.Website
                     htmlDoc = HtmlDocument.Create(html);
                     failCount = 0;
 
-                    List<HtmlElement> allTrHE = htmlDoc.GetElementsByTagName("li");
+                    List<HtmlElement> allLiHE = htmlDoc.GetElementsByTagName("li");
 
-                    foreach (var trHE in allTrHE)
+                    foreach (var liHE in allLiHE)
                     {
                         // Only li elements with this CSS class are listing rows.
-                        if (!FFHelper.EqualsString(trHE.CssClass, "onmouseoute"))
+                        if (!FFHelper.EqualsString(liHE.CssClass, "onmouseoute"))
                         {
                             continue;
                         }
                         string viewId = string.Empty;
 
-                        if (FFHelper.TrySubString1(trHE.HTML, "viewhouse(", ")", out viewId))
+                        if (FFHelper.TrySubString1(liHE.HTML, "viewhouse(", ")", out viewId))
                         {
                             // Waits before every per-ad request, so one page takes about three
                             // seconds per listing on top of the page wait.
@@ -100,20 +100,20 @@ namespace HouseClient.WebInfoImport.Website
                             // detail link; an ad without one is skipped.
                             if (OpenlabHtmlHelper.TryGetTopHtmlElement(viewHtmlDoc, "ul", ref managerInfo))
                             {
-                                HtmlElement HE = null;
-                                if (OpenlabHtmlHelper.TryGetTopHtmlElement(managerInfo, "a", ref HE))
+                                HtmlElement aHE = null;
+                                if (OpenlabHtmlHelper.TryGetTopHtmlElement(managerInfo, "a", ref aHE))
                                 {
-                                    string viewDetailUrl = HE.GetAttributeString("href", string.Empty);
+                                    string viewDetailUrl = aHE.GetAttributeString("href", string.Empty);
                                     string viewTitle = string.Empty;
                                     string viewName = string.Empty;
-                                    if (FFHelper.TrySubString3(trHE.HTML, "viewhouse(", "<", out viewName))
+                                    if (FFHelper.TrySubString3(liHE.HTML, "viewhouse(", "<", out viewName))
                                     {
                                         FFHelper.TrySubString1(viewName, ">", "", out viewName);
                                     }
-                                    HtmlElement inputHE = null;
-                                    if (OpenlabHtmlHelper.TryGetHtmlElement(trHE, TryGetHEByTagEnum.Css, "div", "about", ref inputHE))
+                                    HtmlElement aboutHE = null;
+                                    if (OpenlabHtmlHelper.TryGetHtmlElement(liHE, TryGetHEByTagEnum.Css, "div", "about", ref aboutHE))
                                     {
-                                        viewTitle = inputHE.Text;
+                                        viewTitle = aboutHE.Text;
                                     }
                                     // The title is the listing name and the "about" text joined by
                                     // a Chinese comma, which is never empty, so only the detail
@@ -166,11 +166,11 @@ namespace HouseClient.WebInfoImport.Website
                     int.TryParse(currPageStr, out currPage) && currPage > 0)
                 {
                     currPage++;
-                    string urlSuffix = string.Empty;
+                    string urlPrefix = string.Empty;
                     // Keeps everything before the "=", so the page number has to be the only query
                     // value.
-                    FFHelper.TrySubString1(currUrl, "", "=", out urlSuffix);
-                    nextUrl = string.Format("{0}={1}", urlSuffix, currPage);
+                    FFHelper.TrySubString1(currUrl, "", "=", out urlPrefix);
+                    nextUrl = string.Format("{0}={1}", urlPrefix, currPage);
                 }
             }
             return !string.IsNullOrEmpty(nextUrl);
@@ -184,10 +184,9 @@ namespace HouseClient.WebInfoImport.Website
             
             SinalejuSpiderForBrowser spider = new SinalejuSpiderForBrowser();
             spider.Id = Guid.NewGuid().ToString();
-            WebBrowser webBrwoser = null;
             // Runs the shared SinalejuSpiderForBrowser parser on the HTML already downloaded, with
             // no live WebBrowser; the spider itself is filled in and returned as the HouseData.
-            var collectContext = new CollectContext(webBrwoser, System.Text.Encoding.UTF8)
+            var collectContext = new CollectContext(null, System.Text.Encoding.UTF8)
             {
                 IsBrowser = true,
                 PageUrl = url,
