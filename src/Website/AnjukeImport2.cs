@@ -59,7 +59,6 @@ namespace HouseClient.WebInfoImport.Website
                             if (OpenlabHtmlHelper.TryGetTopHtmlElement(li, "a", ref aElements))
                             {
                                 var url = aElements.GetAttributeString("href", string.Empty);
-                                var txt = aElements.Text;
                                 // The summary is the whole list item's text with tags removed, not
                                 // just the link text.
                                 var simpleInfo = FFHelper.ClearHTML(li.Text);

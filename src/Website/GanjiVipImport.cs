@@ -63,14 +63,13 @@ namespace HouseClient.WebInfoImport.Website
                                 if (OpenlabHtmlHelper.TryGetTopHtmlElement(tdTarTitle, "a", ref aElements))
                                 {
                                     var url = aElements.GetAttributeString("href", string.Empty);
-                                    var txt = aElements.Text;
 
                                     Openlab.Utils.Html.HtmlElement pElement = null;
                                     // A listing without the grey detail line is skipped, even when
                                     // it has a title and a link.
                                     if (OpenlabHtmlHelper.TryGetHtmlElement(tr, TryGetHEByTagEnum.CssClass, "p", "fc-gray", ref pElement))
                                     {
-                                        var simpleInfo = txt;
+                                        var simpleInfo = aElements.Text;
                                         var spanList = pElement.GetElementsByTagName("span");
                                         // The second span is added before the first; a title T
                                         // with spans A and B gives "T-B-A".

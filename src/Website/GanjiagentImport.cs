@@ -89,8 +89,7 @@ namespace HouseClient.WebInfoImport.Website
                             }
 
                             var url = aElement.GetAttributeString("href", string.Empty);
-                            var txt = aElement.Text;
-                            var simpleInfo = txt;
+                            var simpleInfo = aElement.Text;
                             if (string.IsNullOrEmpty(simpleInfo) || string.IsNullOrEmpty(url))
                             {
                                 continue;

@@ -78,8 +78,7 @@ namespace HouseClient.WebInfoImport.Website
                                 continue;
                             }
                             var url = aElement.GetAttributeString("href", string.Empty);
-                            var txt = aElement.Text;
-                            var simpleInfo = txt;
+                            var simpleInfo = aElement.Text;
                             if (!string.IsNullOrEmpty(simpleInfo) && !string.IsNullOrEmpty(url))
                             {
                                 ImportDataItem item = new ImportDataItem();

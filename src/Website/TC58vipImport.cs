@@ -83,7 +83,6 @@ namespace HouseClient.WebInfoImport.Website
                                 if (OpenlabHtmlHelper.TryGetTopHtmlElement(liTar, "a", ref aElements))
                                 {
                                     var url = aElements.GetAttributeString("href", string.Empty);
-                                    var txt = aElements.Text;
                                     var simpleInfo = FFHelper.ClearHTML(liTar.Text);
                                     if (!string.IsNullOrEmpty(simpleInfo) && !string.IsNullOrEmpty(url))
                                     {
@@ -117,7 +116,6 @@ namespace HouseClient.WebInfoImport.Website
                             if (aElements != null)
                             {
                                 var url = aElements.GetAttributeString("href", string.Empty);
-                                var txt = aElements.Text;
                                 // The summary is the full heading text with tags removed.
                                 var simpleInfo = FFHelper.ClearHTML(h2.Text);
                                 if (!string.IsNullOrEmpty(simpleInfo) && !string.IsNullOrEmpty(url))
