@@ -16,8 +16,8 @@ namespace HouseClient.WebInfoImport.Website
     {
         string _rentRootUrl = "http://fang.vip.58.com/fangyuan/8/";//住宅
         string _sellRootUrl = "http://fang.vip.58.com/fangyuan/12/";//二手房
-        string _Offic_RootUrl = "http://fang.vip.58.com/fangyuan/13/"; //写字楼
-        string _Shop_RootUrl = "http://fang.vip.58.com/fangyuan/14/";//商铺
+        string _officeRootUrl = "http://fang.vip.58.com/fangyuan/13/"; //写字楼
+        string _shopRootUrl = "http://fang.vip.58.com/fangyuan/14/";//商铺
 
         public TC58vipImport(string key)
             : base(key)
@@ -31,8 +31,8 @@ namespace HouseClient.WebInfoImport.Website
             // is used for paging.
             NextPage(_rentRootUrl, HouseDataSubType.住宅, HouseDataType.Rent);
             NextPage(_sellRootUrl, HouseDataSubType.住宅, HouseDataType.Sell);
-            NextPage(_Offic_RootUrl, HouseDataSubType.写字楼, HouseDataType.Rent);
-            NextPage(_Shop_RootUrl, HouseDataSubType.商铺, HouseDataType.Rent);
+            NextPage(_officeRootUrl, HouseDataSubType.写字楼, HouseDataType.Rent);
+            NextPage(_shopRootUrl, HouseDataSubType.商铺, HouseDataType.Rent);
             LoadViewDataOverHandler();
         }
 
@@ -54,17 +54,17 @@ namespace HouseClient.WebInfoImport.Website
                     failCount = 0;
                     // The page is first checked for the tabbed layout, and this decides which of
                     // the two row layouts is parsed.
-                    bool fuplinks = false;
+                    bool tabLayout = false;
                     foreach (Openlab.Utils.Html.HtmlElement ul in htmlDoc.GetElementsByTagName("ul"))
                     {
                         if (FFHelper.EqualsString(ul.CssClass, "infor_tab"))
                         {
-                            fuplinks = true;
+                            tabLayout = true;
                             break;
                         }
                     }
 
-                    if (fuplinks)
+                    if (tabLayout)
                     {
                         foreach (Openlab.Utils.Html.HtmlElement ul in htmlDoc.GetElementsByTagName("ul"))
                         {
@@ -168,11 +168,11 @@ namespace HouseClient.WebInfoImport.Website
                     }
                     else if (subType == HouseDataSubType.写字楼)
                     {
-                        url = FFHelper.CombineUrl1(_Offic_RootUrl, aElement.GetAttributeString("href", string.Empty));
+                        url = FFHelper.CombineUrl1(_officeRootUrl, aElement.GetAttributeString("href", string.Empty));
                     }
                     else if (subType == HouseDataSubType.商铺)
                     {
-                        url = FFHelper.CombineUrl1(_Shop_RootUrl, aElement.GetAttributeString("href", string.Empty));
+                        url = FFHelper.CombineUrl1(_shopRootUrl, aElement.GetAttributeString("href", string.Empty));
                     }
                 }
             }
