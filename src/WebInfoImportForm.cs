@@ -95,13 +95,13 @@ namespace HouseClient.WebInfoImport
                     this.Lab_Msg.Text = "您所在地区没有支持可导入房源的网站";
                     // A placeholder entry keeps the combo non-empty so the window still opens. Its
                     // key is the literal text "null", not a null reference.
-                    List<ImportWebsite> newWebsitList = new List<ImportWebsite>();
-                    newWebsitList.Add(new ImportWebsite("null", "您所在地区不支持"));
+                    List<ImportWebsite> newWebsiteList = new List<ImportWebsite>();
+                    newWebsiteList.Add(new ImportWebsite("null", "您所在地区不支持"));
                     // Clearing DataSource first forces the combo to rebind even when the same list
                     // is assigned again. Binding raises SelectedIndexChanged, which reloads the
                     // accounts.
                     this.comBox_Websites.DataSource = null;
-                    this.comBox_Websites.DataSource = newWebsitList;
+                    this.comBox_Websites.DataSource = newWebsiteList;
                     this.comBox_Websites.SelectedIndex = 0;
                 }
                 else
@@ -594,7 +594,7 @@ namespace HouseClient.WebInfoImport
                 this.LoadImport();
                 // Start runs on a worker thread. Everything it reaches that touches controls must
                 // go through Invoke.
-                _thread = PostThreadManager.Instace.GetUseThread(new Action(Start), (SiteUserInfo)null);
+                _thread = PostThreadManager.Instace.GetUseThread(new Action(Start), null);
             }
             catch (Exception ex)
             {
@@ -665,7 +665,7 @@ namespace HouseClient.WebInfoImport
                         }
                         catch { }
                     }
-                    _thread = PostThreadManager.Instace.GetUseThread(new Action(_import.Import), (SiteUserInfo)null);
+                    _thread = PostThreadManager.Instace.GetUseThread(new Action(_import.Import), null);
                 }
             }
             catch (Exception ex)
